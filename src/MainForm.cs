@@ -206,7 +206,6 @@ namespace ShajraWirasat
             {
                 Dock = DockStyle.Fill,
                 RightToLeft = RightToLeft.Yes,
-                SplitterDistance = 430,
                 FixedPanel = FixedPanel.Panel1
             };
 
@@ -408,6 +407,8 @@ namespace ShajraWirasat
             split.Panel2.Controls.Add(previewPanel);
 
             Controls.Add(split);
+            // Set once the split has the form's width; on the 150 px default it is cut short.
+            split.SplitterDistance = 430;
             Controls.Add(header);
 
             previewTimer = new System.Windows.Forms.Timer { Interval = 400 };
