@@ -326,7 +326,7 @@ public static class ShajraRenderer
                         // of the gap between rows. Rows sit 8 mm apart (6 + 2), so with one group
                         // the line runs 4 mm below the parent row.
                         float horizY = bottomCenterY + (familyIndex + 1) * lineDistY / (fauColTuples.Count + 1);
-                        float parentLineX = parentRect.X + cw / 2f;
+                        float parentLineX = parentRect.X + parentRect.Width / 2f;
                         float firstChildCX = childRects[0].X + cw / 2f;
                         float lastChildCX = childRects[childRects.Count - 1].X + cw / 2f;
                         float hLeft = Math.Min(parentLineX, Math.Min(firstChildCX, lastChildCX));
@@ -383,9 +383,10 @@ public static class ShajraRenderer
                 // Remember this row for the next row's connectors
                 firstBoxNames = new List<string>(drawnNames);
                 firstBoxRects = new List<RectangleF>(drawn);
+                // Only a row with names counts, so the first named row gets no line from above.
+                firstCol = false;
             }
 
-            firstCol = false;
             y += 2;
         }
 

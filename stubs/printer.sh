@@ -8,6 +8,6 @@ if ! command -v cupsd >/dev/null || [ ! -e /usr/lib/cups/backend/cups-pdf ]; the
   DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends cups printer-driver-cups-pdf
 fi
 pgrep -x cupsd >/dev/null || cupsd
-for i in $(seq 20); do lpstat -r >/dev/null 2>&1 && break; sleep 0.5; done
+for i in $(seq 20); do lpstat -r | grep -q "scheduler is running" && break; sleep 0.5; done
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd
 lpadmin -d PDF

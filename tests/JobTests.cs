@@ -36,6 +36,7 @@ public class JobTests
     public void NameList_AddsByButtonAndEnter_Removes()
     {
         using var form = Ui.Open();
+        Ui.Get<TextBox>(form, "txtDada").Text = "احمد";
         var sons = Ui.Get<MultiNameControl>(form, "mcBhai");
         int changed = 0;
         sons.NamesChanged += (s, e) => changed++;
@@ -71,6 +72,7 @@ public class JobTests
     public void Gender_ChangesLabelsRowTwoOrderAndOvals()
     {
         using var form = Ui.Open();
+        Ui.Get<TextBox>(form, "txtDada").Text = "احمد";
         Ui.Get<TextBox>(form, "txtWalid").Text = "بشیر";
         Ui.Get<TextBox>(form, "txtWalida").Text = "نسیم";
         Ui.Get<TextBox>(form, "txtWalida2").Text = "سلمیٰ";
@@ -92,6 +94,7 @@ public class JobTests
     public void Unmarried_HidesSpouseAndChildren_MovesSiblingsUp()
     {
         using var form = Ui.Open();
+        Ui.Get<TextBox>(form, "txtDada").Text = "احمد";
         Ui.Get<TextBox>(form, "txtWalid").Text = "بشیر";
         Ui.Get<TextBox>(form, "txtWalida").Text = "نسیم";
         var siblings = Ui.Get<MultiNameControl>(form, "mcBhai");

@@ -9,13 +9,27 @@ public class RendererTests
     private static Bitmap Render(ShajraData data) => ShajraRenderer.RenderPreview(data, ShajraRenderer.GetUrduFontFamily());
 
     [Fact]
-    public void MoreThanSevenNames_ShrinkTheBoxes()
+    public void MoreThanSevenNames_ShrinkTheBoxes_AndLinesLeaveFromTheirCentres()
     {
-        var data = new ShajraData { Beta = Enumerable.Range(1, 10).Select(i => "بیٹا " + i).ToList() };
+        var data = new ShajraData
+        {
+            Beta = Enumerable.Range(1, 9).Select(i => "بیٹا " + i).ToList(), FautBeta = { "اکرم" },
+            FautGroups = { new FautOffspring { ParentName = "اکرم", Sons = { "ساجد" } } }
+        };
         using var page = Render(data);
         float middle = Page.Top(2) + Page.Cell(10) / 2;
         Assert.True(Ui.Ink(page, Page.Left(0, 10), middle));
         Assert.False(Ui.Ink(page, Page.Left(0), middle));
+        // The deceased son is the leftmost of ten; his line to row 4 drops from his box's centre.
+        Assert.True(Ui.Ink(page, Page.Left(9, 10) + Page.Cell(10) / 2, Page.Top(2) + Page.Cell(10) + 2));
+    }
+
+    [Fact]
+    public void FirstNamedRow_GetsNoLineFromAbove()
+    {
+        using var page = Render(new ShajraData { Walid = "بشیر", Beta = { "علی" } });
+        Assert.False(Page.Connector(page, 1, 0));
+        Assert.True(Page.Connector(page, 2, 0));
     }
 
     [Fact]
