@@ -15,6 +15,7 @@ public class JobTests
         using var form = Ui.Open();
         Assert.True((bool)Ui.Call(form, "VerifyCredit")!);
         Assert.Equal("Developed by Example Developer", Ui.Get<ToolStripStatusLabel>(form, "creditLabel").Text);
+        Assert.Equal(430, Ui.All(form).OfType<SplitContainer>().Single().SplitterDistance); // the form fields' width
         var page = Ui.Preview(form);
         Assert.Equal(1157, page.Width); // A4 at 140 dpi
         Assert.True(Ui.Ink(page, Page.Left(0), Page.Top(0) + 5)); // an empty box of row 1
