@@ -518,8 +518,11 @@ namespace ShajraWirasat
                 }
             }
 
+            // The removed child controls are disposed, so their handles do not pile up with each edit.
+            var oldKids = pnlFautSonsKids.Controls.Cast<Control>().Concat(pnlFautDaughtersKids.Controls.Cast<Control>()).ToList();
             pnlFautSonsKids.Controls.Clear();
             pnlFautDaughtersKids.Controls.Clear();
+            foreach (var c in oldKids) c.Dispose();
             fautSonsControls.Clear();
             fautDaughtersControls.Clear();
 
@@ -791,12 +794,14 @@ namespace ShajraWirasat
             try
             {
                 ShajraData d = CollectData();
+                // The page is rendered first, so a renderer failure leaves the old image in place.
                 // The using block takes the old bitmap before the new one is assigned and disposes
                 // it after the assignment, so the box never shows a disposed image. A null first
                 // image is allowed.
+                Bitmap page = ShajraRenderer.RenderPreview(d, urduFont, 140);
                 using (picPreview.Image)
                 {
-                    picPreview.Image = ShajraRenderer.RenderPreview(d, urduFont, 140);
+                    picPreview.Image = page;
                 }
 
                 // 297/210, the A4 height-to-width ratio. For example, a width of 600 gives a

@@ -57,8 +57,10 @@ public class ShajraData
         string.IsNullOrWhiteSpace(Dada) && string.IsNullOrWhiteSpace(Dadi) &&
         string.IsNullOrWhiteSpace(Nana) && string.IsNullOrWhiteSpace(Nani) &&
         string.IsNullOrWhiteSpace(Walid) && string.IsNullOrWhiteSpace(Walida) &&
+        string.IsNullOrWhiteSpace(Walida2) && string.IsNullOrWhiteSpace(HukmRevenueOfficer) &&
         Bhai.Count == 0 && Behen.Count == 0 && Beta.Count == 0 && Beti.Count == 0 &&
-        Pota.Count == 0 && Poti.Count == 0;
+        Pota.Count == 0 && Poti.Count == 0 && FautBeta.Count == 0 && FautBeti.Count == 0 &&
+        Dota.Count == 0 && Doti.Count == 0 && FautGroups.Count == 0;
 
     /// <summary>
     /// Overwrites any existing file at path.
