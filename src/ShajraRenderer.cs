@@ -102,7 +102,7 @@ public static class ShajraRenderer
         y += 10f;
         g.DrawString("مورخہ: " + data.Dated, fReg, Brushes.Black, new RectangleF(left, y, tw, 6), sfC); y += 8f;
         // 210 − 12 − 70 = 128, so this 70 mm box ends at the right margin (198 mm).
-        g.DrawString("پٹواری فارم نمبر III-B", fBold, Brushes.Black, new RectangleF(210 - 12 - 70, y - 1, 70, 8), sfR); y += 9f;
+        g.DrawString("پٹواری فارم نمبر III-B", fBold, Brushes.Black, new RectangleF(PageWidth - Margin - 70, y - 1, 70, 8), sfR); y += 9f;
         g.DrawLine(penTh, left, y, left + tw, y);
         g.DrawLine(penTh, left, y + 1.4f, left + tw, y + 1.4f);
         y += 5;
@@ -121,11 +121,11 @@ public static class ShajraRenderer
         var betiNames = new HashSet<string>(data.Beti.Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()));
         var potiNames = new HashSet<string>(data.Poti.Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()));
         // Boxes marked with two strokes from the top centre: sisters, daughters, granddaughters
-        var maleSpouseNames = new HashSet<string>(behenNames);
-        maleSpouseNames.UnionWith(betiNames);
-        maleSpouseNames.UnionWith(potiNames);
-        foreach (var n in data.FautBeti ?? new List<string>()) { if (!string.IsNullOrWhiteSpace(n)) maleSpouseNames.Add(n.Trim()); }
-        if (data.FautGroups != null) foreach (var fg in data.FautGroups) foreach (var n in fg.Daughters ?? new List<string>()) { if (!string.IsNullOrWhiteSpace(n)) maleSpouseNames.Add(n.Trim()); }
+        var femaleKinNames = new HashSet<string>(behenNames);
+        femaleKinNames.UnionWith(betiNames);
+        femaleKinNames.UnionWith(potiNames);
+        foreach (var n in data.FautBeti ?? new List<string>()) { if (!string.IsNullOrWhiteSpace(n)) femaleKinNames.Add(n.Trim()); }
+        if (data.FautGroups != null) foreach (var fg in data.FautGroups) foreach (var n in fg.Daughters ?? new List<string>()) { if (!string.IsNullOrWhiteSpace(n)) femaleKinNames.Add(n.Trim()); }
         // FautBeta + FautBeti: preferred box for the connector leading to the next row
         var fautMemberNames = new HashSet<string>(data.FautBeta.Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()));
         fautMemberNames.UnionWith(data.FautBeti.Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()));
@@ -148,10 +148,10 @@ public static class ShajraRenderer
         // ================================================================
         // Column table
         // ================================================================
-        var cols = new List<List<string>>();
+        var rows = new List<List<string>>();
 
         // Row 1 — Grandparents
-        var r1 = new List<string>(); AddIf(r1, data.Dadi); AddIf(r1, data.Dada); cols.Add(r1);
+        var r1 = new List<string>(); AddIf(r1, data.Dadi); AddIf(r1, data.Dada); rows.Add(r1);
 
         // Row 2 — Parents (order depends on marital status and gender of the deceased)
         var r2 = new List<string>();
@@ -171,7 +171,7 @@ public static class ShajraRenderer
         {
             AddIf(r2, data.Walida);  AddIf(r2, data.Walid);  AddIf(r2, data.Walida2);
         }
-        cols.Add(r2);
+        rows.Add(r2);
 
         // Row 3 — Siblings (when married) + deceased's direct children
         var r3 = new List<string>();
@@ -184,47 +184,47 @@ public static class ShajraRenderer
         foreach (var n in data.FautBeta) AddIf(r3, n);
         foreach (var n in data.Beti)    AddIf(r3, n);
         foreach (var n in data.FautBeti) AddIf(r3, n);
-        cols.Add(r3);
+        rows.Add(r3);
 
         // Row 4 — Grandchildren
         var r4 = new List<string>();
         // Children of each deceased child, grouped by parent
-        var fauColTuples = new List<Tuple<string, List<string>>>();
+        var fautFamilies = new List<Tuple<string, List<string>>>();
         if (data.FautGroups != null)
             foreach (var fg in data.FautGroups)
                 if (!string.IsNullOrWhiteSpace(fg.ParentName))
                 {
-                    var fauMembers = new List<string>();
-                    foreach (var n in fg.Sons ?? new List<string>()) AddIf(fauMembers, n);
-                    foreach (var n in fg.Daughters ?? new List<string>()) AddIf(fauMembers, n);
-                    if (fauMembers.Count > 0)
-                        fauColTuples.Add(Tuple.Create(fg.ParentName.Trim(), fauMembers));
+                    var familyChildren = new List<string>();
+                    foreach (var n in fg.Sons ?? new List<string>()) AddIf(familyChildren, n);
+                    foreach (var n in fg.Daughters ?? new List<string>()) AddIf(familyChildren, n);
+                    if (familyChildren.Count > 0)
+                        fautFamilies.Add(Tuple.Create(fg.ParentName.Trim(), familyChildren));
                 }
-        foreach (var fc in fauColTuples)
+        foreach (var fc in fautFamilies)
             foreach (var n in fc.Item2) AddIf(r4, n);
 
         // Pota, Poti, Dota and Doti are shown only when there is no deceased-child group.
-        if (fauColTuples.Count == 0)
+        if (fautFamilies.Count == 0)
         {
             foreach (var n in data.Pota) AddIf(r4, n);
             foreach (var n in data.Poti) AddIf(r4, n);
             foreach (var n in data.Dota) AddIf(r4, n);
             foreach (var n in data.Doti) AddIf(r4, n);
         }
-        cols.Add(r4);
+        rows.Add(r4);
 
         // ================================================================
         // Draw
         // ================================================================
         float bottomCenterX = 0f, bottomCenterY = 0f;
-        bool firstCol = true;
+        bool firstRow = true;
 
-        List<string>? firstBoxNames = null;
-        List<RectangleF>? firstBoxRects = null;
+        List<string>? aboveNames = null;
+        List<RectangleF>? aboveRects = null;
 
-        foreach (var col in cols)
+        foreach (var row in rows)
         {
-            int total = Math.Max(col.Count, Columns);
+            int total = Math.Max(row.Count, Columns);
             // This is the slot width for a row of at least seven square boxes. With seven slots:
             // (186 − 6 × 3.5) / 7 ≈ 23.6 mm. Ten names shrink each box to (186 − 9 × 3.5) / 10 ≈
             // 15.5 mm.
@@ -246,21 +246,21 @@ public static class ShajraRenderer
 
                 string? name = null;
                 if (displayMap != null) displayMap.TryGetValue(i, out name);
-                else if (i < col.Count) name = col[i];
+                else if (i < row.Count) name = row[i];
                 if (!string.IsNullOrEmpty(name))
                 {
                     g.DrawString(name, fMd, Brushes.Black, rect, sfC);
 
                     // Two strokes from the top centre
-                    if (maleSpouseNames.Contains(name))
+                    if (femaleKinNames.Contains(name))
                     {
                         // The strokes start 2 mm below the top centre and end 30% of the way down
                         // the box, spread 20% of the width to each side.
-                        float fcx=rect.X+rect.Width/2, fty=rect.Y+2f;
-                        float flx=rect.Y+rect.Height*0.30f;
-                        float frx=rect.Width*0.20f;
-                        g.DrawLine(penTh, fcx, fty, fcx - frx, flx);
-                        g.DrawLine(penTh, fcx, fty, fcx + frx, flx);
+                        float strokeX=rect.X+rect.Width/2, strokeTop=rect.Y+2f;
+                        float strokeBottom=rect.Y+rect.Height*0.30f;
+                        float strokeSpread=rect.Width*0.20f;
+                        g.DrawLine(penTh, strokeX, strokeTop, strokeX - strokeSpread, strokeBottom);
+                        g.DrawLine(penTh, strokeX, strokeTop, strokeX + strokeSpread, strokeBottom);
                     }
 
                     // Oval around the parent box
@@ -287,20 +287,20 @@ public static class ShajraRenderer
 
             // The grandchild row gets connectors only when exactly one deceased child has a group.
             // With no group or several groups it is drawn without lines to the row above.
-            bool isParentStrip = ReferenceEquals(col, r4) && fauColTuples.Count != 1;
-            if (!firstCol && drawn.Count > 0 && !isParentStrip)
+            bool skipConnectors = ReferenceEquals(row, r4) && fautFamilies.Count != 1;
+            if (!firstRow && drawn.Count > 0 && !skipConnectors)
             {
                 // The bus line runs 3 mm above this row's boxes.
                 float rowTop = rowY - 3;
                 // Given the check above, this branch runs only with a single group, so horizY
                 // below falls midway between the rows.
-                if (ReferenceEquals(col, r4) && fauColTuples.Count > 0 && firstBoxRects != null)
+                if (ReferenceEquals(row, r4) && fautFamilies.Count > 0 && aboveRects != null)
                 {
                     // Map names of the row above and of this row to their boxes
                     var aboveByName = new Dictionary<string, RectangleF>();
-                    for (int i = 0; i < firstBoxNames!.Count && i < firstBoxRects.Count; i++)
-                        if (!aboveByName.ContainsKey(firstBoxNames[i]))
-                            aboveByName[firstBoxNames[i]] = firstBoxRects[i];
+                    for (int i = 0; i < aboveNames!.Count && i < aboveRects.Count; i++)
+                        if (!aboveByName.ContainsKey(aboveNames[i]))
+                            aboveByName[aboveNames[i]] = aboveRects[i];
                     var rowByName = new Dictionary<string, RectangleF>();
                     for (int i = 0; i < drawnNames.Count && i < drawn.Count; i++)
                         if (!rowByName.ContainsKey(drawnNames[i]))
@@ -308,14 +308,14 @@ public static class ShajraRenderer
 
                     // Child connectors: vertical at parent centerX → horizontal line → verticals at each child
                     int familyIndex = 0;
-                    foreach (var fau in fauColTuples)
+                    foreach (var family in fautFamilies)
                     {
                         // Skipped families still advance familyIndex, so the remaining lanes keep
                         // their positions.
-                        if (!aboveByName.TryGetValue(fau.Item1, out var parentRect)) { familyIndex++; continue; }
+                        if (!aboveByName.TryGetValue(family.Item1, out var parentRect)) { familyIndex++; continue; }
 
                         var childRects = new List<RectangleF>();
-                        foreach (var n in fau.Item2)
+                        foreach (var n in family.Item2)
                         {
                             if (rowByName.TryGetValue(n, out var cr)) childRects.Add(cr);
                         }
@@ -325,7 +325,7 @@ public static class ShajraRenderer
                         // Each family gets its own horizontal lane at (familyIndex+1)/(groups+1)
                         // of the gap between rows. Rows sit 8 mm apart (6 + 2), so with one group
                         // the line runs 4 mm below the parent row.
-                        float horizY = bottomCenterY + (familyIndex + 1) * lineDistY / (fauColTuples.Count + 1);
+                        float horizY = bottomCenterY + (familyIndex + 1) * lineDistY / (fautFamilies.Count + 1);
                         float parentLineX = parentRect.X + parentRect.Width / 2f;
                         float firstChildCX = childRects[0].X + cw / 2f;
                         float lastChildCX = childRects[childRects.Count - 1].X + cw / 2f;
@@ -369,22 +369,22 @@ public static class ShajraRenderer
             if (drawn.Count > 0)
             {
                 // Box the connector to the next row starts from
-                int doorIdx = 0;
-                bool foundSpouse = false;
+                int dropIdx = 0;
+                bool foundFautMember = false;
                 for (int di = 0; di < drawnNames.Count && di < drawn.Count; di++)
-                    if (fautMemberNames.Contains(drawnNames[di])) { doorIdx = di; foundSpouse = true; break; }
-                if (!foundSpouse)
+                    if (fautMemberNames.Contains(drawnNames[di])) { dropIdx = di; foundFautMember = true; break; }
+                if (!foundFautMember)
                     for (int di = 0; di < drawnNames.Count && di < drawn.Count; di++)
-                        if (!parentLineageNames.Contains(drawnNames[di])) { doorIdx = di; break; }
-                var dr = drawn[doorIdx];
+                        if (!parentLineageNames.Contains(drawnNames[di])) { dropIdx = di; break; }
+                var dr = drawn[dropIdx];
                 bottomCenterX = dr.X + cw / 2f;
                 bottomCenterY = rowBottom;
 
                 // Remember this row for the next row's connectors
-                firstBoxNames = new List<string>(drawnNames);
-                firstBoxRects = new List<RectangleF>(drawn);
+                aboveNames = new List<string>(drawnNames);
+                aboveRects = new List<RectangleF>(drawn);
                 // Only a row with names counts, so the first named row gets no line from above.
-                firstCol = false;
+                firstRow = false;
             }
 
             y += 2;
@@ -406,7 +406,7 @@ public static class ShajraRenderer
         float sealW = tw;
         float sealSp = 8f;
         // Each seal box is (186 − 2 × 8) / 3 ≈ 56.7 mm wide.
-        float sealBoxW = (sealW - 2 * sealSp) / (float)3;
+        float sealBoxW = (sealW - 2 * sealSp) / 3f;
         float sealH = 16f;
         var sealTxt = new[] { "دستخط و مہر نمبردار دیہہ", "دستخط و مہر حلقہ پٹواری", "دستخط و مہر حلقہ گرداور" };
         for (int i = 0; i < 3; i++)
