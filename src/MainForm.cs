@@ -426,8 +426,7 @@ namespace ShajraWirasat
         // Two-row (label|textbox) layout:  [ Label | TextBox ]
         private TextBox AddSingleRow(TableLayoutPanel panel, string labelText)
         {
-            Label unused;
-            return AddSingleRow(panel, labelText, out unused);
+            return AddSingleRow(panel, labelText, out _);
         }
         private TextBox AddSingleRow(TableLayoutPanel panel, string labelText, out Label lbl)
         {
@@ -807,7 +806,7 @@ namespace ShajraWirasat
                 // 297/210, the A4 height-to-width ratio. For example, a width of 600 gives a
                 // height of 848; if only 700 fits, the height becomes 700 and the width 494; zoom
                 // 1.5 then gives 741 x 1050.
-                float a4Ratio = 1.4142857f; // h/w
+                float a4Ratio = ShajraRenderer.PageHeight / ShajraRenderer.PageWidth; // h/w
 
                 // 40 px is left for the host padding. The 200 px floor keeps a usable image when
                 // the panel is very small.
@@ -820,7 +819,7 @@ namespace ShajraWirasat
                 if (h > availH)
                 {
                     h = availH;
-                    w = (int)((float)h / a4Ratio);
+                    w = (int)(h / a4Ratio);
                 }
                 // Zoom is applied after fitting, so 100% always means "fits the panel".
                 w = (int)(w * previewZoom);
